@@ -25,6 +25,8 @@ namespace Clarity.Abp.ORMCore
             {
             });
 
+            context.Services.Configure<DbConnectionOption>(context.Services.GetConfiguration().GetSection(ClarityAbpORMCoreConsts.DbConnectionOptionKey));
+
             context.Services.AddSingleton<TenantConfigurationWrapper>();
             // Singleton provider; per-request services come through the lazy provider and the
             // current unit of work, not from fields.

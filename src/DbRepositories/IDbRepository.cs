@@ -22,4 +22,11 @@ namespace Clarity.Abp.ORMCore.DbRepositories
         /// </summary>
         Dictionary<string, bool> ConvertSortingToDictionary(string sorting);
     }
+
+    /// <summary>
+    /// 带主键类型的数据匹配操作接口
+    /// </summary>
+    public interface IDbRepository<TEntity, TKey> : IDbRepository<TEntity>, IRepository_Single<TEntity, TKey>, IRepository_Math<TEntity, TKey>, IRepository_List<TEntity, TKey>, IRepository_CountList<TEntity, TKey>, IRepository_PageList<TEntity, TKey>, IRepository_Bulk<TEntity, TKey>, IRepository_Insert<TEntity, TKey>, IRepository_Update<TEntity, TKey>, IRepository_Delete<TEntity, TKey>, IRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>, new()
+    {
+    }
 }

@@ -534,7 +534,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> DeleteByIdsAsync(IEnumerable<object> ids, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().DeleteByIdAsync(ids, GetCancellationToken(cancellationToken));
+            return await GetDbContextRepository().DeleteByIdsAsync(ids, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -589,7 +589,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> DeleteRealByIdsAsync(IEnumerable<object> ids, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().DeleteRealByIdAsync(ids, GetCancellationToken(cancellationToken));
+            return await GetDbContextRepository().DeleteRealByIdsAsync(ids, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -654,6 +654,34 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<TEntity> GetAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
             return await GetDbContextRepository().GetAsync(whereExpression, GetCancellationToken(cancellationToken));
+        }
+
+        /// <summary>
+        /// 获取单个(首条)
+        /// </summary>
+        public virtual async Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
+        {
+            return await GetDbContextRepository().GetFirstAsync(whereExpression, GetCancellationToken(cancellationToken));
+        }
+
+        public virtual async Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, object>> orderByExpression, bool orderByDesc = false, CancellationToken cancellationToken = default)
+        {
+            return await GetDbContextRepository().GetFirstAsync(whereExpression, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
+        }
+
+        public virtual async Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, string orderBySort, CancellationToken cancellationToken = default)
+        {
+            return await GetDbContextRepository().GetFirstAsync(whereExpression, orderBySort, GetCancellationToken(cancellationToken));
+        }
+
+        public virtual async Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, Dictionary<Expression<Func<TEntity, object>>, bool> orderByExpressionDictionary, CancellationToken cancellationToken = default)
+        {
+            return await GetDbContextRepository().GetFirstAsync(whereExpression, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
+        }
+
+        public virtual async Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default)
+        {
+            return await GetDbContextRepository().GetFirstAsync(whereExpression, orderBySortDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -727,7 +755,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// </summary>
         /// <param name="entitys">数据实体列表</param>
         /// <returns></returns>
-        public virtual async Task<(bool OK, int insertCount, int updateCount)> BulkInsertOrUpdateAsync(IEnumerable<TEntity> entitys, CancellationToken cancellationToken = default)
+        public virtual async Task<(bool control, int insertCount, int updateCount)> BulkInsertOrUpdateAsync(IEnumerable<TEntity> entitys, CancellationToken cancellationToken = default)
         {
             // The tuple is the repository's result unchanged: a success flag and the separate
             // insert and update counts.

@@ -98,7 +98,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<bool> DeleteByIdsAsync(IEnumerable<TKey> ids, CancellationToken cancellationToken = default)
         {
             // This passes the whole key collection in one call, not one call per key.
-            return await GetDbContextRepository().DeleteByIdAsync(ids, GetCancellationToken(cancellationToken));
+            return await GetDbContextRepository().DeleteByIdsAsync(ids, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>

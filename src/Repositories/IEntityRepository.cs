@@ -27,4 +27,11 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// </summary>
         Dictionary<string, bool> ConvertSortingToDictionary(string sorting);
     }
+
+    /// <summary>
+    /// Keyed variant: adds the framework's keyed IRepository and the keyed operation groups.
+    /// </summary>
+    public interface IEntityRepository<TEntity, TKey> : IEntityRepository<TEntity>, IRepository<TEntity, TKey>, Internal.IRepository_Single<TEntity, TKey>, Internal.IRepository_Math<TEntity, TKey>, Internal.IRepository_List<TEntity, TKey>, Internal.IRepository_CountList<TEntity, TKey>, Internal.IRepository_PageList<TEntity, TKey>, Internal.IRepository_Bulk<TEntity, TKey>, Internal.IRepository_Insert<TEntity, TKey>, Internal.IRepository_Update<TEntity, TKey>, Internal.IRepository_Delete<TEntity, TKey> where TEntity : class, IEntity<TKey>, new()
+    {
+    }
 }

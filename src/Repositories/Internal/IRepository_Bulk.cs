@@ -31,4 +31,8 @@ namespace Clarity.Abp.ORMCore.Repositories.Internal
         /// <returns>control是否操作成功，InsertCount新增行数，UpdateCount更新行数</returns>
         Task<(bool control, int insertCount, int updateCount)> BulkInsertOrUpdateAsync(IEnumerable<TEntity> entitys, CancellationToken cancellationToken = default);
     }
+
+    public interface IRepository_Bulk<TEntity, TKey> : IRepository_Bulk<TEntity>, IRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>, new()
+    {
+    }
 }

@@ -126,4 +126,8 @@ namespace Clarity.Abp.ORMCore.Repositories.Internal
         /// <returns>数据集合</returns>
         Task<List<TEntity>> GetSkipListAsync(int skipCount, int count, Expression<Func<TEntity, bool>> whereExpression, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default);
     }
+
+    public interface IRepository_CountList<TEntity, TKey> : IRepository_CountList<TEntity>, IRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>, new()
+    {
+    }
 }

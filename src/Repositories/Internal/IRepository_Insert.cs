@@ -54,4 +54,8 @@ namespace Clarity.Abp.ORMCore.Repositories.Internal
         /// </summary>
         Task<TEntity> InsertReturnEntityAsync(TEntity entity, CancellationToken cancellationToken = default);
     }
+
+    public interface IRepository_Insert<TEntity, TKey> : IRepository_Insert<TEntity>, IRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>, new()
+    {
+    }
 }

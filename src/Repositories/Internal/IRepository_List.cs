@@ -84,4 +84,8 @@ namespace Clarity.Abp.ORMCore.Repositories.Internal
         Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> whereExpression, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default);
 
     }
+
+    public interface IRepository_List<TEntity, TKey> : IRepository_List<TEntity>, IRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>, new()
+    {
+    }
 }

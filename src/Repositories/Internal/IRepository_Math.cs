@@ -69,4 +69,8 @@ namespace Clarity.Abp.ORMCore.Repositories.Internal
         Task<TSumKey> MinAsync<TSumKey>(Expression<Func<TEntity, TSumKey>> keyExpression, Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
             where TSumKey : IComparable, IComparable<TSumKey>, IConvertible, IEquatable<TSumKey>;
     }
+
+    public interface IRepository_Math<TEntity, TKey> : IRepository_Math<TEntity>, IRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>, new()
+    {
+    }
 }

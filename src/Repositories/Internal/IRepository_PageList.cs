@@ -55,4 +55,8 @@ namespace Clarity.Abp.ORMCore.Repositories.Internal
         /// <param name="orderBySortDictionary">数据排序 key:Field1 value:desc</param>
         Task<PageListModel<TEntity>> GetPageListAsync(Expression<Func<TEntity, bool>> whereExpression, int pageIndex, int pageSize, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default);
     }
+
+    public interface IRepository_PageList<TEntity, TKey> : IRepository_PageList<TEntity>, IRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>, new()
+    {
+    }
 }

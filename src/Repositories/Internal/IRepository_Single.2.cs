@@ -10,7 +10,7 @@ namespace Clarity.Abp.ORMCore.Repositories.Internal;
 /// Adds key lookups, existence and all-match checks to an ABP repository; TEntity needs a
 /// parameterless constructor.
 /// </summary>
-public interface IRepository_Single<TEntity> : IRepository<TEntity> where TEntity : class, IEntity, new()
+public partial interface IRepository_Single<TEntity> : IRepository<TEntity> where TEntity : class, IEntity, new()
 {
 	/// <summary>
 	/// The key is untyped here, so a key of the wrong type for the entity only fails at run time.

@@ -12,7 +12,7 @@ namespace Clarity.Abp.ORMCore.Repositories.Internal
     /// <summary>
     /// [Repositorys] 
     /// </summary>
-    public interface IRepository_Single<TEntity> : IRepository<TEntity> where TEntity : class, IEntity, new()
+    public partial interface IRepository_Single<TEntity> : IRepository<TEntity> where TEntity : class, IEntity, new()
     {
 
 
@@ -53,12 +53,6 @@ namespace Clarity.Abp.ORMCore.Repositories.Internal
         /// <returns>当前数据实体类</returns>
         Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default);
 
-
-        /// <summary>
-        /// 查询是否存在 -异步
-        /// </summary>
-        /// <returns>存在返回true</returns>
-        Task<bool> AnyAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default);
 
 
         #endregion

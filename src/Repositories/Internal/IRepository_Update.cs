@@ -36,4 +36,8 @@ namespace Clarity.Abp.ORMCore.Repositories.Internal
         /// <returns>bool信息</returns>
         Task<bool> UpdateAsync(Expression<Func<TEntity, TEntity>> updateExpression, Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default);
     }
+
+    public interface IRepository_Update<TEntity, TKey> : IRepository_Update<TEntity>, IRepository<TEntity, TKey> where TEntity : class, IEntity<TKey>, new()
+    {
+    }
 }

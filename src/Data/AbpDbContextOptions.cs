@@ -1,0 +1,9 @@
+namespace Clarity.Abp.ORMCore.Data
+{
+    /// <summary>
+    /// 数据库上下文选项
+    /// </summary>
+    public class AbpDbContextOptions
+    {
+    }
+}
