@@ -79,7 +79,7 @@ namespace Clarity.Abp.ORMCore.Extensions
             return elements.ToDictionary(x => x.Key, x => (object)(x.Value.ValueKind switch
             {
                 JsonValueKind.String => x.Value.GetString(),
-                JsonValueKind.Number => x.Value.TryGetInt64(out var l) ? l : x.Value.GetDouble(),
+                JsonValueKind.Number => x.Value.TryGetInt64(out var l) ? (object)l : x.Value.GetDouble(),
                 JsonValueKind.True => true,
                 JsonValueKind.False => false,
                 JsonValueKind.Null => null,
