@@ -243,7 +243,11 @@ namespace Clarity.Abp.ORMCore
                 }
                 else if (entry.State == EntityState.Modified)
                 {
-                    oldValue = (await entry.GetDatabaseValuesAsync(cancellationToken))?.ToObject();
+                    if (_services.Lifecycles.Count > 0)
+                    {
+                        oldValue = (await entry.GetDatabaseValuesAsync(cancellationToken))?.ToObject();
+                    }
+
                     SetValue(entry, "LastModificationTime", now);
                     SetValue(entry, "LastModifierId", userId);
                 }

@@ -196,7 +196,8 @@ namespace Clarity.Abp.ORMCore.DbRepositories
         private async Task<bool> ExistsAsync(TEntity entity, CancellationToken cancellationToken)
         {
             var key = entity.GetKeys().Single();
-            return key != null && !key.Equals(Activator.CreateInstance(key.GetType())) && await Query.AnyAsync(ByIds(new[] { key }), cancellationToken);
+            var isDefault = key == null || (key.GetType().IsValueType && key.Equals(Activator.CreateInstance(key.GetType())));
+            return !isDefault && await Db.Set<TEntity>().IgnoreQueryFilters().AnyAsync(ByIds(new[] { key }), cancellationToken);
         }
 
         #endregion
