@@ -123,6 +123,8 @@ public class RepositoryTests
         Assert.Equal("BA", Names(await books.GetSkipListAsync(1, 2, notD, byNames, None)));
 
         Assert.Equal(5, (await books.GetListAsync(includeDetails: false)).Count);
+        Assert.Equal("AB", Names((await books.GetQueryableAsync()).OrderBy(x => x.Name).Take(2)));
+        Assert.Equal(4, books.WithDetails().Count(x => x.Name != "D"));
         Assert.Equal(4, (await books.GetListAsync(notD, includeDetails: false)).Count);
     }
 
