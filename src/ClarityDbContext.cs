@@ -62,23 +62,27 @@ namespace Clarity.Abp.ORMCore
                             using (CurrentTenant.Change(null))
                             {
                                 // Blocks on the async configuration lookup because this method is
-                                // synchronous; it runs inside the lock.
-                                var tenantConfiguration = TenantConfigurationWrapper.GetAsync().Result;
+                                // synchronous; it runs inside the lock, and rethrows the lookup's
+                                // own exception.
+                                var tenantConfiguration = TenantConfigurationWrapper.GetAsync().GetAwaiter().GetResult();
                                 // If the name is missing, GetOrDefault yields null and Initialize
                                 // receives a null connection string.
                                 var connString = tenantConfiguration.ConnectionStrings.GetOrDefault(connName);
-                                _databaseServices = LazyServiceProvider.GetRequiredService<IDatabaseServices>();
+                                var databaseServices = LazyServiceProvider.GetRequiredService<IDatabaseServices>();
                                 // OnModelCreating is handed over as a callback so entity
-                                // configuration runs when the ORM builds its model.
-                                _databaseServices.Initialize(GetType(), connString, OnModelCreating);
+                                // configuration runs when the ORM builds its model. The field is
+                                // set only once initialized, since other threads read it unlocked.
+                                databaseServices.Initialize(GetType(), connString, OnModelCreating);
+                                _databaseServices = databaseServices;
                             }
                         }
                         else
                         {
-                            var tenantConfiguration = TenantConfigurationWrapper.GetAsync().Result;
+                            var tenantConfiguration = TenantConfigurationWrapper.GetAsync().GetAwaiter().GetResult();
                             var connString = tenantConfiguration.ConnectionStrings.GetOrDefault(connName);
-                            _databaseServices = LazyServiceProvider.GetRequiredService<IDatabaseServices>();
-                            _databaseServices.Initialize(GetType(), connString, OnModelCreating);
+                            var databaseServices = LazyServiceProvider.GetRequiredService<IDatabaseServices>();
+                            databaseServices.Initialize(GetType(), connString, OnModelCreating);
+                            _databaseServices = databaseServices;
                         }
                     }
                 }

@@ -75,6 +75,10 @@ namespace Clarity.Abp.ORMCore.Repositories
             // each building a repository.
             if (dbContextRepository is null)
             {
+                // Only the synchronous members come here. The context is resolved before the lock
+                // is taken, so no thread waits on it while holding the lock, and a failed lookup
+                // throws its own exception rather than an AggregateException.
+                var dbContext = GetDbContextAsync().GetAwaiter().GetResult();
                 // Dispose takes the same lock, so a repository cannot be built and cleared at the
                 // same time.
                 lock (this)
@@ -83,11 +87,10 @@ namespace Clarity.Abp.ORMCore.Repositories
                     // thread that held it, and must then keep that instance.
                     if (dbContextRepository is null)
                     {
-                        // The repository comes from the database context, so the first call that
-                        // needs it also resolves the context. Every later call reuses this one
-                        // instance until Dispose clears it, after which the next call builds a new
-                        // one.
-                        dbContextRepository = GetDbContextAsync().Result.GetDbRepository<TEntity>();
+                        // The repository comes from the database context. Every later call reuses
+                        // this one instance until Dispose clears it, after which the next call
+                        // builds a new one.
+                        dbContextRepository = dbContext.GetDbRepository<TEntity>();
                     }
                 }
             }
@@ -96,7 +99,28 @@ namespace Clarity.Abp.ORMCore.Repositories
         }
 
         /// <summary>
-        /// Set only by GetDbContextRepository and cleared only by Dispose, both under lock(this).
+        /// The form of GetDbContextRepository for the asynchronous calls: the context is awaited, so
+        /// no thread blocks on it, and only the assignment runs under the lock.
+        /// </summary>
+        protected virtual async Task<IDbRepository<TEntity>> GetDbContextRepositoryAsync()
+        {
+            if (dbContextRepository is null)
+            {
+                var dbContext = await GetDbContextAsync();
+                lock (this)
+                {
+                    if (dbContextRepository is null)
+                    {
+                        dbContextRepository = dbContext.GetDbRepository<TEntity>();
+                    }
+                }
+            }
+
+            return dbContextRepository;
+        }
+
+        /// <summary>
+        /// Set only by GetDbContextRepository[Async] and cleared only by Dispose, both under lock(this).
         /// Null means the repository has not been built yet, or has been disposed.
         /// </summary>
         private IDbRepository<TEntity> dbContextRepository = null;
@@ -169,11 +193,11 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// </summary>
         /// <returns></returns>
         [Obsolete("不支持GetQueryableAsync方法")]
-        public Task<IQueryable<TEntity>> GetQueryableAsync()
+        public async Task<IQueryable<TEntity>> GetQueryableAsync()
         {
             // Still forwards to the repository even though it is marked obsolete. Callers get a
             // compiler warning but the same behaviour.
-            return GetDbContextRepository().GetQueryableAsync();
+            return await (await GetDbContextRepositoryAsync()).GetQueryableAsync();
         }
 
         /// <summary>
@@ -204,7 +228,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         [Obsolete("不支持WithDetailsAsync方法")]
         public async Task<IQueryable<TEntity>> WithDetailsAsync()
         {
-            return await GetDbContextRepository().WithDetailsAsync();
+            return await (await GetDbContextRepositoryAsync()).WithDetailsAsync();
         }
         /// <summary>
         /// 含明细查询语句块，EF Core要求控件为导航属性
@@ -214,7 +238,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         [Obsolete("不支持WithDetailsAsync方法")]
         public async Task<IQueryable<TEntity>> WithDetailsAsync(params Expression<Func<TEntity, object>>[] propertySelectors)
         {
-            return await GetDbContextRepository().WithDetailsAsync(propertySelectors);
+            return await (await GetDbContextRepositoryAsync()).WithDetailsAsync(propertySelectors);
         }
 
         /// <summary>
@@ -229,7 +253,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // Every data method passes its token through GetCancellationToken, so a default token
             // falls back to the ambient one. Keep that wrapping in any new overload.
-            return await GetDbContextRepository().GetPageListAsync(whereExpression, pageIndex, pageSize, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetPageListAsync(whereExpression, pageIndex, pageSize, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -246,7 +270,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // orderByExpression may be left null. Whatever the repository does with a null order
             // decides the row order then.
-            return await GetDbContextRepository().GetPageListAsync(whereExpression, pageIndex, pageSize, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetPageListAsync(whereExpression, pageIndex, pageSize, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -262,7 +286,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // Each dictionary entry is an order key plus a flag, where true means descending,
             // matching the orderByDesc meaning in the other overloads.
-            return await GetDbContextRepository().GetPageListAsync(whereExpression, pageIndex, pageSize, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetPageListAsync(whereExpression, pageIndex, pageSize, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -279,7 +303,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // sortColumn is passed to the repository as a string, so the column name is matched
             // only when the query runs, not at compile time.
-            return await GetDbContextRepository().GetPageListAsync(whereExpression, pageIndex, pageSize, sortColumn, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetPageListAsync(whereExpression, pageIndex, pageSize, sortColumn, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -294,7 +318,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<PageListModel<TEntity>> GetPageListAsync(Expression<Func<TEntity, bool>> whereExpression, int pageIndex, int pageSize, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default)
         {
             // The string keys name columns and the bool values pick descending when true.
-            return await GetDbContextRepository().GetPageListAsync(whereExpression, pageIndex, pageSize, orderBySortDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetPageListAsync(whereExpression, pageIndex, pageSize, orderBySortDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -307,7 +331,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false, CancellationToken cancellationToken = default)
         {
             // includeDetails defaults to false here but to true in FindAsync and GetAsync.
-            return await GetDbContextRepository().GetListAsync(predicate, includeDetails, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(predicate, includeDetails, GetCancellationToken(cancellationToken));
         }
         /// <summary>
         /// 查询列表
@@ -317,7 +341,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public async Task<List<TEntity>> GetListAsync(bool includeDetails = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(includeDetails, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(includeDetails, GetCancellationToken(cancellationToken));
         }
         /// <summary>
         /// 查询列表
@@ -325,7 +349,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -335,7 +359,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -346,7 +370,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, object>> orderByExpression, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -357,7 +381,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(Dictionary<Expression<Func<TEntity, object>>, bool> orderByExpressionDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(orderByExpressionDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(orderByExpressionDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -369,7 +393,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, object>> orderByExpression, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(whereExpression, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(whereExpression, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -380,7 +404,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> whereExpression, Dictionary<Expression<Func<TEntity, object>>, bool> orderByExpressionDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(whereExpression, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(whereExpression, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -392,7 +416,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(string orderBySort, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -403,7 +427,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(orderBySortDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(orderBySortDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -416,7 +440,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> whereExpression, string orderBySort, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(whereExpression, orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(whereExpression, orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -428,7 +452,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> whereExpression, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(whereExpression, orderBySortDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(whereExpression, orderBySortDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -442,7 +466,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // With autoSave false, the deletion waits for the unit of work to save it. Passing
             // true asks the repository to save within this call.
-            await GetDbContextRepository().DeleteAsync(predicate, autoSave, GetCancellationToken(cancellationToken));
+            await (await GetDbContextRepositoryAsync()).DeleteAsync(predicate, autoSave, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -454,7 +478,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public async Task DeleteAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default)
         {
-            await GetDbContextRepository().DeleteAsync(entity, autoSave, GetCancellationToken(cancellationToken));
+            await (await GetDbContextRepositoryAsync()).DeleteAsync(entity, autoSave, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -467,7 +491,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // Takes no autoSave flag, unlike DeleteAsync with a predicate. Whether anything is
             // saved depends only on the repository.
-            await GetDbContextRepository().DeleteDirectAsync(predicate, GetCancellationToken(cancellationToken));
+            await (await GetDbContextRepositoryAsync()).DeleteDirectAsync(predicate, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -480,7 +504,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public async Task DeleteManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default)
         {
             // autoSave follows the same rule as the single-entity DeleteAsync.
-            await GetDbContextRepository().DeleteManyAsync(entities, autoSave, GetCancellationToken(cancellationToken));
+            await (await GetDbContextRepositoryAsync()).DeleteManyAsync(entities, autoSave, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -491,7 +515,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<bool> DeleteAsync(TEntity deleteObj, CancellationToken cancellationToken = default)
         {
             // Returns the repository's success flag in place of the autoSave form used above.
-            return await GetDbContextRepository().DeleteAsync(deleteObj, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteAsync(deleteObj, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -501,7 +525,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> DeleteListAsync(IEnumerable<TEntity> deleteObjs, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().DeleteListAsync(deleteObjs, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteListAsync(deleteObjs, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -511,7 +535,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> DeleteAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().DeleteAsync(whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteAsync(whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -524,7 +548,7 @@ namespace Clarity.Abp.ORMCore.Repositories
             // The cast to dynamic defers overload resolution to run time, so the repository
             // overload matching the key's actual type is chosen, not an object overload. A key
             // type with no matching overload fails at run time, not at compile time.
-            return await GetDbContextRepository().DeleteByIdAsync((dynamic)id, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteByIdAsync((dynamic)id, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -534,7 +558,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> DeleteByIdsAsync(IEnumerable<object> ids, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().DeleteByIdsAsync(ids, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteByIdsAsync(ids, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -546,7 +570,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // The Real variants call separate repository methods from the plain Delete ones. What
             // distinguishes them is decided in the repository.
-            return await GetDbContextRepository().DeleteRealAsync(deleteObj, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteRealAsync(deleteObj, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -556,7 +580,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> DeleteRealListAsync(IEnumerable<TEntity> deleteObjs, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().DeleteRealListAsync(deleteObjs, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteRealListAsync(deleteObjs, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -566,7 +590,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> DeleteRealAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().DeleteRealAsync(whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteRealAsync(whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -579,7 +603,7 @@ namespace Clarity.Abp.ORMCore.Repositories
             // The cast to dynamic lets the run-time type of the key pick the repository overload.
             // A key type the repository does not accept throws a binder exception when the call
             // runs.
-            return await GetDbContextRepository().DeleteRealByIdAsync((dynamic)id, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteRealByIdAsync((dynamic)id, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -589,7 +613,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> DeleteRealByIdsAsync(IEnumerable<object> ids, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().DeleteRealByIdsAsync(ids, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteRealByIdsAsync(ids, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -602,7 +626,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // includeDetails defaults to true here, unlike GetListAsync, so related data is
             // requested unless the caller opts out.
-            return await GetDbContextRepository().FindAsync(whereExpression, includeDetails, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).FindAsync(whereExpression, includeDetails, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -614,7 +638,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<TEntity> GetAsync(Expression<Func<TEntity, bool>> whereExpression, bool includeDetails = true, CancellationToken cancellationToken = default)
         {
             // Same default of true for includeDetails as FindAsync.
-            return await GetDbContextRepository().GetAsync(whereExpression, includeDetails, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetAsync(whereExpression, includeDetails, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -626,14 +650,14 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // The cast to dynamic binds to the repository overload for the key's actual type when
             // the call runs. A key of an unsupported type surfaces as a run-time binder error.
-            return await GetDbContextRepository().FindByIdAsync((dynamic)id, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).FindByIdAsync((dynamic)id, GetCancellationToken(cancellationToken));
         }
 
         public virtual async Task<TEntity> GetByIdAsync(object id, CancellationToken cancellationToken = default)
         {
             // Dynamic dispatch on the key, as in FindByIdAsync, selects the repository overload
             // from the key's run-time type.
-            return await GetDbContextRepository().GetByIdAsync((dynamic)id, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetByIdAsync((dynamic)id, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -644,7 +668,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
             // No includeDetails flag; the repository's own default applies.
-            return await GetDbContextRepository().FindAsync(whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).FindAsync(whereExpression, GetCancellationToken(cancellationToken));
         }
         /// <summary>
         /// 按指定条件查询单行记录
@@ -653,7 +677,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<TEntity> GetAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetAsync(whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetAsync(whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -661,27 +685,27 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// </summary>
         public virtual async Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetFirstAsync(whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetFirstAsync(whereExpression, GetCancellationToken(cancellationToken));
         }
 
         public virtual async Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, object>> orderByExpression, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetFirstAsync(whereExpression, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetFirstAsync(whereExpression, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         public virtual async Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, string orderBySort, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetFirstAsync(whereExpression, orderBySort, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetFirstAsync(whereExpression, orderBySort, GetCancellationToken(cancellationToken));
         }
 
         public virtual async Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, Dictionary<Expression<Func<TEntity, object>>, bool> orderByExpressionDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetFirstAsync(whereExpression, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetFirstAsync(whereExpression, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
         }
 
         public virtual async Task<TEntity> GetFirstAsync(Expression<Func<TEntity, bool>> whereExpression, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetFirstAsync(whereExpression, orderBySortDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetFirstAsync(whereExpression, orderBySortDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -691,7 +715,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<bool> AnyAsync(CancellationToken cancellationToken = default)
         {
             // Takes no filter, so it reports whether any row is visible to the repository at all.
-            return await GetDbContextRepository().AnyAsync(GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).AnyAsync(GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -701,7 +725,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> AnyAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().AnyAsync(whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).AnyAsync(whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -713,7 +737,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<bool> AllAsync(Expression<Func<TEntity, bool>> withExpression, CancellationToken cancellationToken = default)
         {
             // withExpression is the condition every row must satisfy.
-            return await GetDbContextRepository().AllAsync(withExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).AllAsync(withExpression, GetCancellationToken(cancellationToken));
         }
         /// <summary>
         /// IQueryable.All语法
@@ -725,7 +749,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<bool> AllAsync(Expression<Func<TEntity, bool>> withExpression, Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
             // whereExpression narrows the rows before withExpression is tested against them.
-            return await GetDbContextRepository().AllAsync(withExpression, whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).AllAsync(withExpression, whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -737,7 +761,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // The result comes from the repository unchanged, so its meaning (such as rows
             // written) is the repository's.
-            return await GetDbContextRepository().BulkInsertAsync(entitys, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).BulkInsertAsync(entitys, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -747,7 +771,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<int> BulkUpdateAsync(IEnumerable<TEntity> entitys, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().BulkUpdateAsync(entitys, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).BulkUpdateAsync(entitys, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -759,7 +783,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // The tuple is the repository's result unchanged: a success flag and the separate
             // insert and update counts.
-            return await GetDbContextRepository().BulkInsertOrUpdateAsync(entitys, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).BulkInsertOrUpdateAsync(entitys, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -774,7 +798,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // Paging here is by skip and take, not page index, and the sort order comes as one
             // string.
-            return await GetDbContextRepository().GetPagedListAsync(skipCount, maxResultCount, sorting, includeDetails, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetPagedListAsync(skipCount, maxResultCount, sorting, includeDetails, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -788,7 +812,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<List<TEntity>> GetListAsync(int count, Expression<Func<TEntity, object>> orderByExpression, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
             // count limits how many rows come back after ordering.
-            return await GetDbContextRepository().GetListAsync(count, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(count, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -800,7 +824,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(int count, Dictionary<Expression<Func<TEntity, object>>, bool> orderByExpressionDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(count, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(count, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -814,7 +838,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(int count, Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, object>> orderByExpression, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(count, whereExpression, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(count, whereExpression, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -827,7 +851,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(int count, Expression<Func<TEntity, bool>> whereExpression, Dictionary<Expression<Func<TEntity, object>>, bool> orderByExpressionDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(count, whereExpression, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(count, whereExpression, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -843,7 +867,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // Skip and count are applied after ordering, so pages are stable only if the order is
             // deterministic.
-            return await GetDbContextRepository().GetSkipListAsync(skipCount, count, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetSkipListAsync(skipCount, count, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -856,7 +880,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetSkipListAsync(int skipCount, int count, Dictionary<Expression<Func<TEntity, object>>, bool> orderByExpressionDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetSkipListAsync(skipCount, count, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetSkipListAsync(skipCount, count, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -871,7 +895,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetSkipListAsync(int skipCount, int count, Expression<Func<TEntity, bool>> whereExpression, Expression<Func<TEntity, object>> orderByExpression, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetSkipListAsync(skipCount, count, whereExpression, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetSkipListAsync(skipCount, count, whereExpression, orderByExpression, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -885,7 +909,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetSkipListAsync(int skipCount, int count, Expression<Func<TEntity, bool>> whereExpression, Dictionary<Expression<Func<TEntity, object>>, bool> orderByExpressionDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetSkipListAsync(skipCount, count, whereExpression, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetSkipListAsync(skipCount, count, whereExpression, orderByExpressionDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -898,7 +922,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(int count, string orderBySort, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(count, orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(count, orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -910,7 +934,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(int count, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(count, orderBySortDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(count, orderBySortDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -924,7 +948,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(int count, Expression<Func<TEntity, bool>> whereExpression, string orderBySort, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(count, whereExpression, orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(count, whereExpression, orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -937,7 +961,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetListAsync(int count, Expression<Func<TEntity, bool>> whereExpression, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetListAsync(count, whereExpression, orderBySortDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetListAsync(count, whereExpression, orderBySortDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -951,7 +975,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetSkipListAsync(int skipCount, int count, string orderBySort, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetSkipListAsync(skipCount, count, orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetSkipListAsync(skipCount, count, orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
         }
         /// <summary>
         /// 跳过指定条数获取实体列表，此方法用在分页中对应Skip方法
@@ -963,7 +987,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetSkipListAsync(int skipCount, int count, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetSkipListAsync(skipCount, count, orderBySortDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetSkipListAsync(skipCount, count, orderBySortDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -978,7 +1002,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetSkipListAsync(int skipCount, int count, Expression<Func<TEntity, bool>> whereExpression, string orderBySort, bool orderByDesc = false, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetSkipListAsync(skipCount, count, whereExpression, orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetSkipListAsync(skipCount, count, whereExpression, orderBySort, orderByDesc, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -992,7 +1016,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<List<TEntity>> GetSkipListAsync(int skipCount, int count, Expression<Func<TEntity, bool>> whereExpression, Dictionary<string, bool> orderBySortDictionary, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetSkipListAsync(skipCount, count, whereExpression, orderBySortDictionary, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetSkipListAsync(skipCount, count, whereExpression, orderBySortDictionary, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1004,7 +1028,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // With autoSave false the insert is saved with the unit of work. The entity the
             // repository returns is passed back unchanged.
-            return await GetDbContextRepository().InsertAsync(entity, autoSave, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).InsertAsync(entity, autoSave, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1014,7 +1038,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public async Task InsertManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default)
         {
-            await GetDbContextRepository().InsertManyAsync(entities, autoSave, GetCancellationToken(cancellationToken));
+            await (await GetDbContextRepositoryAsync()).InsertManyAsync(entities, autoSave, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1026,7 +1050,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // This overload has no autoSave flag and returns a success flag in place of the
             // entity.
-            return await GetDbContextRepository().InsertAsync(insertObj, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).InsertAsync(insertObj, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1036,7 +1060,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> InsertListAsync(IEnumerable<TEntity> insertObjs, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().InsertListAsync(insertObjs, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).InsertListAsync(insertObjs, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1048,7 +1072,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // The entity is expected to carry its key value, which the repository uses to choose
             // between insert and update.
-            return await GetDbContextRepository().InsertOrUpdateAsync(data, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).InsertOrUpdateAsync(data, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1058,7 +1082,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns>bool类型的成功标识</returns>
         public virtual async Task<bool> InsertOrUpdateListAsync(IEnumerable<TEntity> datas, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().InsertOrUpdateListAsync(datas, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).InsertOrUpdateListAsync(datas, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1070,7 +1094,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // Returns an int identity. Use InsertReturnBigIdentityAsync when the key can exceed
             // int range.
-            return await GetDbContextRepository().InsertReturnIdentityAsync(insertObj, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).InsertReturnIdentityAsync(insertObj, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1081,7 +1105,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<long> InsertReturnBigIdentityAsync(TEntity insertObj, CancellationToken cancellationToken = default)
         {
             // The long variant, for identity values beyond int range.
-            return await GetDbContextRepository().InsertReturnBigIdentityAsync(insertObj, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).InsertReturnBigIdentityAsync(insertObj, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1091,7 +1115,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns>返回实体</returns>
         public virtual async Task<TEntity> InsertReturnEntityAsync(TEntity insertObj, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().InsertReturnEntityAsync(insertObj, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).InsertReturnEntityAsync(insertObj, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1102,7 +1126,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public async Task<TEntity> UpdateAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default)
         {
             // autoSave behaves as in InsertAsync; the returned entity comes from the repository.
-            return await GetDbContextRepository().UpdateAsync(entity, autoSave, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).UpdateAsync(entity, autoSave, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1112,7 +1136,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public async Task UpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default)
         {
-            await GetDbContextRepository().UpdateManyAsync(entities, autoSave, GetCancellationToken(cancellationToken));
+            await (await GetDbContextRepositoryAsync()).UpdateManyAsync(entities, autoSave, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1122,7 +1146,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns>bool类型的成功标识</returns>
         public virtual async Task<bool> UpdateAsync(TEntity updateObj, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().UpdateAsync(updateObj, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).UpdateAsync(updateObj, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1132,7 +1156,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns>bool类型的成功标识</returns>
         public virtual async Task<bool> UpdateListAsync(IEnumerable<TEntity> updateObjs, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().UpdateListAsync(updateObjs, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).UpdateListAsync(updateObjs, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1145,7 +1169,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // columns is a member-init expression naming the columns to set. Only rows matching
             // whereExpression are updated.
-            return await GetDbContextRepository().UpdateAsync(columns, whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).UpdateAsync(columns, whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1155,7 +1179,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public async Task<long> GetCountAsync(CancellationToken cancellationToken = default)
         {
             // Returns long, unlike CountAsync which returns int.
-            return await GetDbContextRepository().GetCountAsync(GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetCountAsync(GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1165,7 +1189,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<int> CountAsync(CancellationToken cancellationToken = default)
         {
             // Returns int. For tables whose row count can exceed int range, use LongCountAsync.
-            return await GetDbContextRepository().CountAsync(GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).CountAsync(GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1175,7 +1199,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<int> CountAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().CountAsync(whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).CountAsync(whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1185,7 +1209,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<long> LongCountAsync(CancellationToken cancellationToken = default)
         {
             // The long result avoids overflow for very large row counts.
-            return await GetDbContextRepository().LongCountAsync(GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).LongCountAsync(GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1195,7 +1219,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<long> LongCountAsync(Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().LongCountAsync(whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).LongCountAsync(whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1208,7 +1232,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // The TSumKey constraints restrict the aggregate to comparable, convertible value-like
             // types. The result keeps the column's type.
-            return await GetDbContextRepository().SumAsync(keyExpression, whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).SumAsync(keyExpression, whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1221,7 +1245,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // The average is returned as TSumKey, so for an integer column the result has that
             // integer type.
-            return await GetDbContextRepository().AverageAsync(keyExpression, whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).AverageAsync(keyExpression, whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1233,7 +1257,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<TSumKey> MaxAsync<TSumKey>(Expression<Func<TEntity, TSumKey>> keyExpression, Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default) where TSumKey : IComparable<TSumKey>, IEquatable<TSumKey>, IComparable, IConvertible
         {
             // whereExpression limits the rows considered before taking the maximum.
-            return await GetDbContextRepository().MaxAsync(keyExpression, whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).MaxAsync(keyExpression, whereExpression, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -1245,7 +1269,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         public virtual async Task<TSumKey> MinAsync<TSumKey>(Expression<Func<TEntity, TSumKey>> keyExpression, Expression<Func<TEntity, bool>> whereExpression, CancellationToken cancellationToken = default) where TSumKey : IComparable<TSumKey>, IEquatable<TSumKey>, IComparable, IConvertible
         {
             // whereExpression limits the rows considered before taking the minimum.
-            return await GetDbContextRepository().MinAsync(keyExpression, whereExpression, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).MinAsync(keyExpression, whereExpression, GetCancellationToken(cancellationToken));
         }
     }
 }

@@ -38,13 +38,36 @@ namespace Clarity.Abp.ORMCore.Repositories
             // inside the lock makes sure only one thread creates the repository.
             if (dbContextRepository == null)
             {
+                // This blocks the calling thread until the context is available, before the lock
+                // is taken, and rethrows the lookup's own exception.
+                var dbContext = GetDbContextAsync().GetAwaiter().GetResult();
                 lock (this)
                 {
                     if (dbContextRepository == null)
                     {
-                        // This blocks the calling thread until the context is available. The
-                        // repository is built once per instance and reused by every method below.
-                        dbContextRepository = GetDbContextAsync().Result.GetDbRepository<TEntity, TKey>();
+                        // The repository is built once per instance and reused by every method below.
+                        dbContextRepository = dbContext.GetDbRepository<TEntity, TKey>();
+                    }
+                }
+            }
+
+            return dbContextRepository;
+        }
+
+        /// <summary>
+        /// The form of GetDbContextRepository for the asynchronous calls: the context is awaited, so
+        /// no thread blocks on it, and only the assignment runs under the lock.
+        /// </summary>
+        protected new async Task<IDbRepository<TEntity, TKey>> GetDbContextRepositoryAsync()
+        {
+            if (dbContextRepository == null)
+            {
+                var dbContext = await GetDbContextAsync();
+                lock (this)
+                {
+                    if (dbContextRepository == null)
+                    {
+                        dbContextRepository = dbContext.GetDbRepository<TEntity, TKey>();
                     }
                 }
             }
@@ -79,7 +102,7 @@ namespace Clarity.Abp.ORMCore.Repositories
             bool autoSave = false,
             CancellationToken cancellationToken = default)
         {
-            await GetDbContextRepository().DeleteAsync(id, autoSave, GetCancellationToken(cancellationToken));
+            await (await GetDbContextRepositoryAsync()).DeleteAsync(id, autoSave, GetCancellationToken(cancellationToken));
         }
 
         public virtual async Task DeleteManyAsync(
@@ -87,18 +110,18 @@ namespace Clarity.Abp.ORMCore.Repositories
             bool autoSave = false,
             CancellationToken cancellationToken = default)
         {
-            await GetDbContextRepository().DeleteManyAsync(ids, autoSave, GetCancellationToken(cancellationToken));
+            await (await GetDbContextRepositoryAsync()).DeleteManyAsync(ids, autoSave, GetCancellationToken(cancellationToken));
         }
 
         public virtual async Task<bool> DeleteByIdAsync(TKey id, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().DeleteByIdAsync(id, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteByIdAsync(id, GetCancellationToken(cancellationToken));
         }
 
         public virtual async Task<bool> DeleteByIdsAsync(IEnumerable<TKey> ids, CancellationToken cancellationToken = default)
         {
             // This passes the whole key collection in one call, not one call per key.
-            return await GetDbContextRepository().DeleteByIdsAsync(ids, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteByIdsAsync(ids, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -112,7 +135,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         {
             // Permanent removal, as opposed to DeleteByIdAsync. Override this to change the
             // default behaviour.
-            return await GetDbContextRepository().DeleteRealByIdAsync(id, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteRealByIdAsync(id, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -124,7 +147,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// <returns></returns>
         public virtual async Task<bool> DeleteRealByIdsAsync(IEnumerable<TKey> ids, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().DeleteRealByIdsAsync(ids, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).DeleteRealByIdsAsync(ids, GetCancellationToken(cancellationToken));
         }
 
 
@@ -134,17 +157,17 @@ namespace Clarity.Abp.ORMCore.Repositories
 
         public virtual async Task<TEntity?> FindAsync(TKey id, bool includeDetails = true, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().FindAsync(id, includeDetails, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).FindAsync(id, includeDetails, GetCancellationToken(cancellationToken));
         }
 
         public virtual async Task<TEntity> GetAsync(TKey id, bool includeDetails = true, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetAsync(id, includeDetails, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetAsync(id, includeDetails, GetCancellationToken(cancellationToken));
         }
 
         public virtual async Task<TEntity?> FindByIdAsync(TKey id, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().FindByIdAsync(id, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).FindByIdAsync(id, GetCancellationToken(cancellationToken));
         }
 
         /// <summary>
@@ -152,7 +175,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         /// </summary>
         public virtual async Task<TEntity?> GetByIdAsync(TKey id, CancellationToken cancellationToken = default)
         {
-            return await GetDbContextRepository().GetByIdAsync(id, GetCancellationToken(cancellationToken));
+            return await (await GetDbContextRepositoryAsync()).GetByIdAsync(id, GetCancellationToken(cancellationToken));
         }
 
         #endregion

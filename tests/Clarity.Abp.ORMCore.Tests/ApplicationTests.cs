@@ -72,6 +72,7 @@ public class ApplicationTests
         await using var app = await TestApp.StartAsync();
         var provider = app.Get<IDatabaseContextProvider>();
         await Assert.ThrowsAsync<AbpException>(() => provider.GetDbContextAsync<TestDbContext>());
+        await Assert.ThrowsAsync<AbpException>(() => app.Get<IEntityRepository<Book, Guid>>().CountAsync(None));
 
         TestDbContext first;
         using (var uow = app.Begin())
