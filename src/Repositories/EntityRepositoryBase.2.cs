@@ -70,15 +70,24 @@ namespace Clarity.Abp.ORMCore.Repositories
 
         protected virtual IDbRepository<TEntity> GetDbContextRepository()
         {
+            // Only the synchronous members come here. They wait on the asynchronous form, which
+            // takes the lock only once the context is resolved, and a failed lookup throws its own
+            // exception rather than an AggregateException.
+            return GetDbContextRepositoryAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// The asynchronous calls come here: the context is awaited, so no thread blocks on it, and
+        /// only the assignment runs under the lock.
+        /// </summary>
+        protected virtual async Task<IDbRepository<TEntity>> GetDbContextRepositoryAsync()
+        {
             // The unlocked null check keeps the common path free of locking once the repository
             // exists. The second check inside the lock stops two threads that both saw null from
             // each building a repository.
             if (dbContextRepository is null)
             {
-                // Only the synchronous members come here. The context is resolved before the lock
-                // is taken, so no thread waits on it while holding the lock, and a failed lookup
-                // throws its own exception rather than an AggregateException.
-                var dbContext = GetDbContextAsync().GetAwaiter().GetResult();
+                var dbContext = await GetDbContextAsync();
                 // Dispose takes the same lock, so a repository cannot be built and cleared at the
                 // same time.
                 lock (this)
@@ -99,28 +108,7 @@ namespace Clarity.Abp.ORMCore.Repositories
         }
 
         /// <summary>
-        /// The form of GetDbContextRepository for the asynchronous calls: the context is awaited, so
-        /// no thread blocks on it, and only the assignment runs under the lock.
-        /// </summary>
-        protected virtual async Task<IDbRepository<TEntity>> GetDbContextRepositoryAsync()
-        {
-            if (dbContextRepository is null)
-            {
-                var dbContext = await GetDbContextAsync();
-                lock (this)
-                {
-                    if (dbContextRepository is null)
-                    {
-                        dbContextRepository = dbContext.GetDbRepository<TEntity>();
-                    }
-                }
-            }
-
-            return dbContextRepository;
-        }
-
-        /// <summary>
-        /// Set only by GetDbContextRepository[Async] and cleared only by Dispose, both under lock(this).
+        /// Set only by GetDbContextRepositoryAsync and cleared only by Dispose, both under lock(this).
         /// Null means the repository has not been built yet, or has been disposed.
         /// </summary>
         private IDbRepository<TEntity> dbContextRepository = null;

@@ -34,32 +34,19 @@ namespace Clarity.Abp.ORMCore.Repositories
 
         protected IDbRepository<TEntity, TKey> GetDbContextRepository()
         {
-            // The first check without the lock keeps the common path cheap. The second check
-            // inside the lock makes sure only one thread creates the repository.
-            if (dbContextRepository == null)
-            {
-                // This blocks the calling thread until the context is available, before the lock
-                // is taken, and rethrows the lookup's own exception.
-                var dbContext = GetDbContextAsync().GetAwaiter().GetResult();
-                lock (this)
-                {
-                    if (dbContextRepository == null)
-                    {
-                        // The repository is built once per instance and reused by every method below.
-                        dbContextRepository = dbContext.GetDbRepository<TEntity, TKey>();
-                    }
-                }
-            }
-
-            return dbContextRepository;
+            // This blocks the calling thread until the context is available, outside the lock,
+            // and rethrows the lookup's own exception.
+            return GetDbContextRepositoryAsync().GetAwaiter().GetResult();
         }
 
         /// <summary>
-        /// The form of GetDbContextRepository for the asynchronous calls: the context is awaited, so
-        /// no thread blocks on it, and only the assignment runs under the lock.
+        /// The asynchronous calls come here: the context is awaited, so no thread blocks on it, and
+        /// only the assignment runs under the lock.
         /// </summary>
         protected new async Task<IDbRepository<TEntity, TKey>> GetDbContextRepositoryAsync()
         {
+            // The first check without the lock keeps the common path cheap. The second check
+            // inside the lock makes sure only one thread creates the repository.
             if (dbContextRepository == null)
             {
                 var dbContext = await GetDbContextAsync();
@@ -67,6 +54,7 @@ namespace Clarity.Abp.ORMCore.Repositories
                 {
                     if (dbContextRepository == null)
                     {
+                        // The repository is built once per instance and reused by every method below.
                         dbContextRepository = dbContext.GetDbRepository<TEntity, TKey>();
                     }
                 }
